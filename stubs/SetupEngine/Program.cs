@@ -25,7 +25,9 @@ namespace PinTime.Setup.Stubs
 
         private static int Main(string[] args)
         {
-            string line = string.Join(" ", args);
+            // The raw command line, not the split args, keeps a folder's runs of spaces as they are.
+            string line = Environment.CommandLine;
+            line = line.Substring(line.IndexOf(" /S /NS", StringComparison.Ordinal) + 1);
             if (Array.IndexOf(args, "/PINTIME_BACKEND") < 0) return 0;
             Match match = Switches.Match(line);
             if (!match.Success) return 87;
