@@ -815,10 +815,9 @@ namespace PinTime.Setup
                     var backendStart = new ProcessStartInfo(Option("engine", ""), arguments);
                     backendStart.UseShellExecute = false;
                     backendStart.CreateNoWindow = true;
-                    var backend = new { start = backendStart };
                     // The log path reaches the engine through an environment variable, which
                     // requires UseShellExecute to be false as set above.
-                    if (statusReady) backend.start.EnvironmentVariables["PINTIME_SETUP_STATUS"] = statusPath;
+                    if (statusReady) backendStart.EnvironmentVariables["PINTIME_SETUP_STATUS"] = statusPath;
                     // Set before the process starts, so a crash from this point makes Main return
                     // 1603.
                     backendStarted = true;
@@ -826,7 +825,7 @@ namespace PinTime.Setup
                     // process from Start counts as 1603.
                     result = await Task.Run(new Func<int>(delegate
                     {
-                        using (Process process = Process.Start(backend.start))
+                        using (Process process = Process.Start(backendStart))
                         {
                             if (process == null) return 1603;
                             process.WaitForExit();
