@@ -646,13 +646,13 @@ namespace PinTime.Setup
         private bool AppIsRunning()
         {
             int session = Process.GetCurrentProcess().SessionId;
-            foreach (string installed in new [] {
+            foreach (string binary in new [] {
                 Option("binary", "PinTimeApp.exe"), "PinTimeCore.exe",
                 Option("legacy-binary", "") })
             {
-                if (installed.Length == 0) continue;
+                if (binary.Length == 0) continue;
                 foreach (Process process in Process.GetProcessesByName(
-                    Path.GetFileNameWithoutExtension(installed)))
+                    Path.GetFileNameWithoutExtension(binary)))
                 {
                     using (process)
                     {
