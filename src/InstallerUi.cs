@@ -518,8 +518,7 @@ namespace PinTime.Setup
         /// </summary>
         private bool IsChecked(string name)
         {
-            bool? value = Element<CheckBox>(name).IsChecked;
-            return value.GetValueOrDefault() && value.HasValue;
+            return Element<CheckBox>(name).IsChecked == true;
         }
 
         /// <summary>
