@@ -274,15 +274,15 @@ namespace PinTime.Setup
                 purgeConfirmed = false;
                 Localize();
             };
-            Element<Button>("BrowseButton").Click += new RoutedEventHandler(Browse);
+            Element<Button>("BrowseButton").Click += Browse;
             // The handler is async void. A repeated click while a run is in progress returns at
             // once because Start checks busy.
             Element<Button>("PrimaryButton").Click += async delegate
             {
                 await Start();
             };
-            Element<Button>("ResultButton").Click += new RoutedEventHandler(Finish);
-            Element<Button>("DetailsButton").Click += new RoutedEventHandler(CopyDetails);
+            Element<Button>("ResultButton").Click += Finish;
+            Element<Button>("DetailsButton").Click += CopyDetails;
             Element<Button>("CloseButton").Click += delegate { window.Close(); };
             Element<Button>("MinimizeButton").Click += delegate
             {
@@ -296,7 +296,7 @@ namespace PinTime.Setup
             };
             // OnClosing cancels the close while busy. This also covers the Escape key and the
             // close button.
-            window.Closing += new System.ComponentModel.CancelEventHandler(OnClosing);
+            window.Closing += OnClosing;
             window.Closed += delegate { closed = true; };
             window.PreviewKeyDown += delegate(object sender, KeyEventArgs e)
             {
